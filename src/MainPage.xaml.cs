@@ -260,7 +260,7 @@ namespace IncognitoBrowser
 
         private void Open_Favorites(object sender, RoutedEventArgs e)
         {
-            this.NavigationService.Navigate(new Uri("/Favorites.xaml?currentUrl=" + HttpUtility.UrlEncode(currentUrl) + "&currentTitle=" + HttpUtility.UrlEncode(currentTitle), UriKind.Relative));
+            this.NavigationService.Navigate(new Uri("/Bookmark/MainPage.xaml?currentUrl=" + HttpUtility.UrlEncode(currentUrl) + "&currentTitle=" + HttpUtility.UrlEncode(currentTitle), UriKind.Relative));
         }
 
         private void Exit(object sender, RoutedEventArgs e) { throw new System.Exception("Exit"); }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Microsoft.Phone.Net.NetworkInformation;
 using System.IO.IsolatedStorage;
 using System.IO;
 using System.Text.RegularExpressions;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
@@ -141,7 +142,7 @@ namespace Favorites
                 return;
             }
 
-            Norbevo.writeSetting("psw_favorites", _newPsw1.Text.GetHashCode().ToString());
+            Norbevo.writeSetting("psw_favorites", Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(_newPsw1.Text))));
 
             ApplicationBar.MenuItems.Remove(changeButton);
             ApplicationBar.MenuItems.Remove(deleteButton);
@@ -357,7 +358,7 @@ namespace Favorites
 
         private void Check_Password(object sender, RoutedEventArgs e)
         {
-            if (_psw.Text.GetHashCode().ToString() == Norbevo.readSetting("psw_favorites", ""))
+            if (Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(_psw.Text))) == Norbevo.readSetting("psw_favorites", ""))
             {
                 _pswPanel.Visibility = Visibility.Collapsed;
                 changeButton.IsEnabled = true;
