@@ -43,6 +43,18 @@ public abstract class AppTest
         App.RootFrame.Navigate(new Uri("/MainPage.xaml" + query, UriKind.Relative));
     }
 
+    protected static string ReadStore(string file)
+    {
+        using (var reader = new StreamReader(IsolatedStorageFile.GetUserStoreForApplication().OpenFile(file, FileMode.Open)))
+            return reader.ReadToEnd();
+    }
+
+    protected static void WriteStore(string file, string content)
+    {
+        using (var writer = new StreamWriter(IsolatedStorageFile.GetUserStoreForApplication().OpenFile(file, FileMode.Create)))
+            writer.Write(content);
+    }
+
     protected T Find<T>(string name)
     {
         return (T)Page.FindName(name);
@@ -56,9 +68,9 @@ public abstract class AppTest
         Phone.Press(box, System.Windows.Input.Key.Enter);
     }
 
-    protected void WaitForOutput(string line)
+    protected void WaitForOutput(string line, int times = 1)
     {
-        WaitFor(() => Output.ToString().Contains(line));
+        WaitFor(() => Output.ToString().Split(line).Length > times);
     }
 
     protected static void WaitFor(Func<bool> condition)
