@@ -16,6 +16,7 @@ namespace System.Windows.Controls
         public event RoutedEventHandler LostFocus;
         public event KeyEventHandler KeyDown;
 
+        // GotFocus is raised before the control holds the focus.
         public bool Focus()
         {
             Control old = FocusManager.Focused;

@@ -21,12 +21,7 @@ namespace Microsoft.Phone.Controls
 {
     public enum PageOrientation { PortraitUp, LandscapeLeft }
 
-    public class OrientationChangedEventArgs : EventArgs
-    {
-        public OrientationChangedEventArgs(PageOrientation orientation) { Orientation = orientation; }
-
-        public PageOrientation Orientation { get; }
-    }
+    public class OrientationChangedEventArgs : EventArgs { }
 
     public class NavigatingEventArgs : EventArgs
     {
@@ -57,7 +52,7 @@ namespace Microsoft.Phone.Controls
         internal void Turn(PageOrientation orientation)
         {
             Orientation = orientation;
-            OrientationChanged?.Invoke(this, new OrientationChangedEventArgs(orientation));
+            OrientationChanged?.Invoke(this, new OrientationChangedEventArgs());
         }
     }
 

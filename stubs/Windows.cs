@@ -17,13 +17,13 @@ namespace System.Windows
 
     public enum MessageBoxButton { OK, OKCancel }
 
-    public enum MessageBoxResult { None, OK, Cancel }
+    public enum MessageBoxResult { OK, Cancel }
 
     public class Application
     {
         public static Application Current { get; private set; }
 
-        public ResourceDictionary Resources { get; set; } = new ResourceDictionary
+        public ResourceDictionary Resources { get; } = new ResourceDictionary
         {
             ["PhoneTextBoxBrush"] = new Brush(),
             ["PhoneTextBoxEditBackgroundBrush"] = new Brush(),
@@ -109,7 +109,6 @@ namespace System.Windows
     {
         internal readonly Dictionary<string, object> Names = new Dictionary<string, object>();
 
-        public string Name { get; set; }
         public double Width { get; set; }
         public double Height { get; set; }
         public object Tag { get; set; }
@@ -205,7 +204,7 @@ namespace System.Windows.Threading
 
 namespace System.Windows.Input
 {
-    public enum Key { None, Enter }
+    public enum Key { Enter }
 
     public class KeyEventArgs : RoutedEventArgs
     {

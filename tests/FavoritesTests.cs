@@ -152,6 +152,9 @@ public class FavoritesTests : AppTest
         Assert.Equal(Visibility.Collapsed, Find<StackPanel>("_pswPanel").Visibility);
         Assert.True(AppBar("change password").IsEnabled);
 
+        Phone.WillAnswer(MessageBoxResult.Cancel);
+        Phone.Tap(AppBar("delete password"));
+        Assert.Null(AppBar("protect favorites"));
         Phone.Tap(AppBar("delete password"));
         Assert.NotNull(AppBar("protect favorites"));
         Start();
