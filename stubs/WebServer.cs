@@ -14,9 +14,7 @@ namespace Stubs
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly Dictionary<string, string[]> pages = new Dictionary<string, string[]>();
-
-        // Each request line received, such as "GET http://wp7.adserver.example/ads?age=0 HTTP/1.1".
-        public readonly List<string> Requests = new List<string>();
+        private readonly List<string> requests = new List<string>();
 
         public WebServer()
         {
@@ -33,6 +31,12 @@ namespace Stubs
         }
 
         public int Port { get; }
+
+        // Each request line received so far, such as "GET http://wp7.adserver.example/ads?age=0 HTTP/1.1".
+        public List<string> Requests
+        {
+            get { lock (pages) return new List<string>(requests); }
+        }
 
         // The page at this path; a cookie such as "id=1" is set with it.
         public void Serve(string path, string html, string cookie = null)
@@ -54,7 +58,7 @@ namespace Stubs
                 string[] page;
                 lock (pages)
                 {
-                    Requests.Add(request);
+                    requests.Add(request);
                     pages.TryGetValue(path, out page);
                 }
                 byte[] body = Encoding.UTF8.GetBytes(page?[0] ?? "");

@@ -48,7 +48,7 @@ public class AdTests : AppTest
         Assert.Equal(120, browser.Height);
 
         Phone.Follow(browser, new Uri("http://" + Site + "/shop"));
-        Assert.Contains("WebBrowserTask: opens http://" + Site + "/shop", Output.ToString());
+        Assert.Contains("WebBrowserTask: opens http://" + Site + "/shop", Output);
         Assert.Equal(Visibility.Visible, Ad.Visibility);
     }
 

@@ -18,7 +18,8 @@ using Xunit;
 public abstract class AppTest
 {
     protected readonly WebServer Server = new WebServer();
-    protected readonly StringWriter Output = new StringWriter();
+    private readonly StringWriter output = new StringWriter();
+    private readonly TextWriter console;
     protected readonly string Site;
     protected App App;
 
@@ -28,8 +29,15 @@ public abstract class AppTest
         foreach (string file in store.GetFileNames())
             store.DeleteFile(file);
         WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Server.Port);
-        Console.SetOut(TextWriter.Synchronized(Output));
+        console = TextWriter.Synchronized(output);
+        Console.SetOut(console);
         Site = "127.0.0.1:" + Server.Port;
+    }
+
+    // What the app has written to standard output.
+    protected string Output
+    {
+        get { lock (console) return output.ToString(); }
     }
 
     protected PhoneApplicationPage Page
@@ -70,7 +78,7 @@ public abstract class AppTest
 
     protected void WaitForOutput(string line, int times = 1)
     {
-        WaitFor(() => Output.ToString().Split(line).Length > times);
+        WaitFor(() => Output.Split(line).Length > times);
     }
 
     protected static void WaitFor(Func<bool> condition)

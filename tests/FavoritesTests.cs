@@ -128,11 +128,11 @@ public class FavoritesTests : AppTest
         Phone.Type(Find<TextBox>("_newPsw1"), "secret");
         Phone.Type(Find<TextBox>("_newPsw2"), "secreT");
         Phone.Tap(Button("ok", panel));
-        Assert.Contains("MessageBox: NO MATCH", Output.ToString());
+        Assert.Contains("MessageBox: NO MATCH", Output);
         Phone.Type(Find<TextBox>("_newPsw1"), "");
         Phone.Type(Find<TextBox>("_newPsw2"), "");
         Phone.Tap(Button("ok", panel));
-        Assert.Contains("MessageBox: TO SHORT", Output.ToString());
+        Assert.Contains("MessageBox: TO SHORT", Output);
         Phone.Type(Find<TextBox>("_newPsw1"), "secret");
         Phone.Type(Find<TextBox>("_newPsw2"), "secret");
         Phone.Tap(Button("ok", panel));
@@ -146,7 +146,7 @@ public class FavoritesTests : AppTest
         Assert.False(AppBar("delete password").IsEnabled);
         Phone.Type(Find<TextBox>("_psw"), "wrong");
         Phone.Tap(Button("ok", Find<StackPanel>("_pswPanel")));
-        Assert.Contains("MessageBox: WRONG PASSWORD", Output.ToString());
+        Assert.Contains("MessageBox: WRONG PASSWORD", Output);
         Phone.Type(Find<TextBox>("_psw"), "secret");
         Phone.Tap(Button("ok", Find<StackPanel>("_pswPanel")));
         Assert.Equal(Visibility.Collapsed, Find<StackPanel>("_pswPanel").Visibility);
@@ -168,14 +168,14 @@ public class FavoritesTests : AppTest
         WriteStore("bookmark.xml", "<bookmarks><bookmark>");
         Start();
         OpenFavorites();
-        Assert.Contains("MessageBox: OUCH!: Corrupt bookmark file. Please report this bug.", Output.ToString());
+        Assert.Contains("MessageBox: OUCH!: Corrupt bookmark file. Please report this bug.", Output);
         WaitForOutput("EmailComposeTask: to bugreport@appmaker.example, Bug in Incognito Browser(1.0.0.0): Corrupt bookmark file.  <bookmarks><bookmark>");
         Assert.False(IsolatedStorageFile.GetUserStoreForApplication().FileExists("bookmark.xml"));
 
         Phone.Tap(Button("back"));
         WriteStore("bookmark.xml", OneBookmark.Replace("</bookmarks>", "<bookmark><id>x</id></bookmark></bookmarks>"));
         OpenFavorites();
-        Assert.Contains("MessageBox: OUCH!: Corrupt bookmark. Please report this bug.", Output.ToString());
+        Assert.Contains("MessageBox: OUCH!: Corrupt bookmark. Please report this bug.", Output);
         Assert.Single(Find<ItemsControl>("_bar").Items);
     }
 }

@@ -91,7 +91,7 @@ public class MainPageJobTests : AppTest
         WaitForOutput("loaded http://" + Site + "/a");
 
         Phone.Follow(Find<WebBrowser>("_browser"), new Uri("http://" + Site + "/song.MP3?x=1"));
-        Assert.Contains("MediaPlayerLauncher: plays http://" + Site + "/song.MP3?x=1", Output.ToString());
+        Assert.Contains("MediaPlayerLauncher: plays http://" + Site + "/song.MP3?x=1", Output);
         Assert.Equal(Site + "/a", Find<TextBox>("_urlBox").Text);
     }
 
@@ -173,7 +173,7 @@ public class MainPageJobTests : AppTest
         Phone.Follow(browser, new Uri("http://" + Site + "/more"));
         WaitForOutput("loaded http://" + Site + "/more");
         Phone.Follow(browser, new Uri("http://" + Site + "/clip.mp4"));
-        Assert.Contains("MediaPlayerLauncher: plays http://" + Site + "/clip.mp4", Output.ToString());
+        Assert.Contains("MediaPlayerLauncher: plays http://" + Site + "/clip.mp4", Output);
 
         Phone.Back();
         WaitForOutput("loaded http://wp7.appmaker.example/about", 2);
