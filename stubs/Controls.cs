@@ -139,7 +139,6 @@ namespace System.Windows.Media
 
     public class CompositeTransform : Transform
     {
-        public double TranslateX { get; set; }
         public double TranslateY { get; set; }
     }
 }
