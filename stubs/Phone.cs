@@ -138,16 +138,16 @@ namespace Microsoft.Phone.Controls
                 client.Dispose();
                 if (download.IsFaulted)
                 {
-                    Console.WriteLine("browser: can't load " + uri);
                     NavigationFailed?.Invoke(this, new NavigationFailedEventArgs(uri, download.Exception.InnerException));
+                    Console.WriteLine("browser: can't load " + uri);
                     return;
                 }
                 source = uri;
                 html = download.Result;
-                Console.WriteLine("browser: loaded " + uri);
                 var e = new NavigationEventArgs(uri);
                 Navigated?.Invoke(this, e);
                 LoadCompleted?.Invoke(this, e);
+                Console.WriteLine("browser: loaded " + uri);
             }));
         }
 

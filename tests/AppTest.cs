@@ -89,6 +89,12 @@ public abstract class AppTest
             Assert.True(DateTime.Now < until, "timed out");
             Thread.Sleep(20);
         }
+        // The UI thread finishes what it was doing when the condition came true.
+        using (var done = new ManualResetEventSlim())
+        {
+            System.Windows.Deployment.Current.Dispatcher.BeginInvoke(done.Set);
+            Assert.True(done.Wait(20000), "timed out");
+        }
     }
 
     // Everything the page shows, its items built from their templates.

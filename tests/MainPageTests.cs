@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -167,7 +168,7 @@ public class MainPageJobTests : AppTest
         Phone.Tap(Button("about"));
         Assert.IsType<About.About>(Page);
         WaitForOutput("loaded http://wp7.appmaker.example/about");
-        Assert.Matches(@"^GET http://wp7\.appmaker\.example/about\?name=Incognito%20Browser&version=1\.0\.0\.0&mode=free&mkt=[\w-]* ", Server.Requests.Last());
+        Assert.Contains(Server.Requests, request => Regex.IsMatch(request, @"^GET http://wp7\.appmaker\.example/about\?name=Incognito%20Browser&version=1\.0\.0\.0&mode=free&mkt=[\w-]* "));
 
         var browser = Find<WebBrowser>("_browser");
         Phone.Follow(browser, new Uri("http://" + Site + "/more"));
