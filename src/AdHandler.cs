@@ -53,6 +53,10 @@ public class AdHandler
         }
         catch
         {
+            if (stream != null)
+            {
+                stream.Close();
+            }
             stream2 = new StreamWriter(new IsolatedStorageFileStream("firstStart", System.IO.FileMode.Create, settings));
             start = DateTime.Now;
             stream2.WriteLine(start);
@@ -213,10 +217,12 @@ public class AdHandler
     {
         if (target == "browser"  && browser != null)
         {
+            e.Cancel = true;
             browser.Navigate(e.Uri);
         }
         else if (target == "task")
         {
+            e.Cancel = true;
             var t = new WebBrowserTask();
             t.Uri = e.Uri;
             t.Show();

@@ -23,7 +23,7 @@ namespace Microsoft.Phone.Controls
 
     public class OrientationChangedEventArgs : EventArgs { }
 
-    public class NavigatingEventArgs : EventArgs
+    public class NavigatingEventArgs : CancelEventArgs
     {
         public NavigatingEventArgs(Uri uri) { Uri = uri; }
 
@@ -131,7 +131,10 @@ namespace Microsoft.Phone.Controls
 
         public void Navigate(Uri uri)
         {
-            Navigating?.Invoke(this, new NavigatingEventArgs(uri));
+            var navigating = new NavigatingEventArgs(uri);
+            Navigating?.Invoke(this, navigating);
+            if (navigating.Cancel)
+                return;
             var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies, Proxy = WebRequest.DefaultWebProxy });
             client.GetStringAsync(uri).ContinueWith(download => Deployment.Current.Dispatcher.BeginInvoke(() =>
             {

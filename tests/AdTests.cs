@@ -50,6 +50,9 @@ public class AdTests : AppTest
         Phone.Follow(browser, new Uri("http://" + Site + "/shop"));
         Assert.Contains("WebBrowserTask: opens http://" + Site + "/shop", Output);
         Assert.Equal(Visibility.Visible, Ad.Visibility);
+        Browse(Site + "/adpage");
+        WaitForOutput("loaded http://" + Site + "/adpage", 2);
+        Assert.DoesNotContain(Server.Requests, request => request.Contains("/shop"));
     }
 
     [Fact]
@@ -69,6 +72,11 @@ public class AdTests : AppTest
         Browse(Site + "/a");
         WaitForOutput("loaded http://" + Site + "/a", 2);
         Assert.Empty(Ad.Children);
+
+        WriteStore("firstStart", "not a date\n");
+        Start();
+        WaitFor(() => Server.Requests.Count == 5);
+        Assert.Contains(Server.Requests, request => request.Contains("/ads?age=0&"));
     }
 }
 
