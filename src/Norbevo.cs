@@ -26,15 +26,15 @@ public class Norbevo
         {
             AssemblyName assembly = new AssemblyName(Assembly.GetExecutingAssembly().FullName);
 
-            EmailComposeTask receta = new EmailComposeTask();
+            EmailComposeTask emailTask = new EmailComposeTask();
             
-            receta.Subject = "Bug in " + assembly.Name + "("+ assembly.Version + ")";
-            receta.To = "bugreport@appmaker.example";
-            receta.Body = message + "\n\n" + details;
+            emailTask.Subject = "Bug in " + assembly.Name + "("+ assembly.Version + ")";
+            emailTask.To = "bugreport@appmaker.example";
+            emailTask.Body = message + "\n\n" + details;
 
             System.Windows.Deployment.Current.Dispatcher.BeginInvoke(delegate()
             {
-                receta.Show();
+                emailTask.Show();
             });
         }
     }
