@@ -112,8 +112,7 @@ public class AdHandler
                         applicationId = match.Groups["applicationId"].Value;
                     }
 
-                    System.Windows.Threading.Dispatcher dispatcher = Deployment.Current.Dispatcher;
-                    dispatcher.BeginInvoke(() =>
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         var uiElement = new AdControl();
                         uiElement.IsAutoCollapseEnabled = true;
@@ -143,8 +142,7 @@ public class AdHandler
                     {
                         continue;
                     }
-                    System.Windows.Threading.Dispatcher dispatcher = Deployment.Current.Dispatcher;
-                    dispatcher.BeginInvoke(() =>
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         var uiElement = new Image();
                         uiElement.Source = new BitmapImage(imageUri);
@@ -173,8 +171,7 @@ public class AdHandler
                     {
                         continue;
                     }
-                    System.Windows.Threading.Dispatcher dispatcher = Deployment.Current.Dispatcher;
-                    dispatcher.BeginInvoke(() =>
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         var b = new WebBrowser();
                         b.IsScriptEnabled = true;

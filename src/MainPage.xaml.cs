@@ -48,9 +48,7 @@ namespace IncognitoBrowser
 
         void MainPage_OrientationChanged(object sender, OrientationChangedEventArgs e)
         {
-            string str_orientation = Orientation.ToString();
-
-            if (str_orientation.Contains("Portrait"))
+            if (Orientation.ToString().Contains("Portrait"))
             {
                 Grid.SetRow(_browser, 1);
                 Grid.SetRowSpan(_browser, 1);
