@@ -90,7 +90,7 @@ public class AdHandler
         {
             stateObject.AsyncResponse = (HttpWebResponse)request.EndGetResponse(asyncResult);
         }
-        catch (WebException e)
+        catch (WebException)
         {
             return;
         }

@@ -17,7 +17,7 @@ namespace Favorites
                 if (Application.GetResourceStream(resourceUri) != null)
                     Application.LoadComponent(this, resourceUri);
             }
-            catch (Exception ex)
+            catch (Exception)
             { 
             
             }
