@@ -47,7 +47,7 @@ public class MainPageTests : AppTest
     }
 }
 
-public class MainPageJobTests : AppTest
+public class MainPageBrowserAndAppBarTests : AppTest
 {
     [Fact]
     public void BackGoesThroughTheHistoryClosesTheAppBarThenLeaves()
