@@ -41,26 +41,26 @@ public class AdHandler
     public void checkAd()
     {
         IsolatedStorageFile settings = IsolatedStorageFile.GetUserStoreForApplication();
-        StreamReader stream = null;
+        StreamReader reader = null;
         DateTime start;
-        StreamWriter stream2;
+        StreamWriter writer;
 
         try
         {
-            stream = new StreamReader(new IsolatedStorageFileStream("firstStart", System.IO.FileMode.Open, settings));
-            start = Convert.ToDateTime(stream.ReadLine());
-            stream.Close();
+            reader = new StreamReader(new IsolatedStorageFileStream("firstStart", System.IO.FileMode.Open, settings));
+            start = Convert.ToDateTime(reader.ReadLine());
+            reader.Close();
         }
         catch
         {
-            if (stream != null)
+            if (reader != null)
             {
-                stream.Close();
+                reader.Close();
             }
-            stream2 = new StreamWriter(new IsolatedStorageFileStream("firstStart", System.IO.FileMode.Create, settings));
+            writer = new StreamWriter(new IsolatedStorageFileStream("firstStart", System.IO.FileMode.Create, settings));
             start = DateTime.Now;
-            stream2.WriteLine(start);
-            stream2.Close();
+            writer.WriteLine(start);
+            writer.Close();
         }
 
         int diff = (int)DateTime.Now.Subtract(start).TotalSeconds;
